@@ -292,7 +292,7 @@ public class ClickImageDown : MonoBehaviour
             form.AddField("nonce_str", "fa577ce340859f9fe");
             form.AddField("sign", GetSign());
             form.AddField("recog_formula", 1);
-            WWW www = new WWW("https://openapiai.xueersi.com/v1/api/img/ocr/general", form);
+            WWW www = new WWW(CommonData.OcrUrl("https://openapiai.xueersi.com/v1/api/img/ocr/general"), form);
             yield return www;
             if (www.error == null)
             {

@@ -842,7 +842,7 @@ public class FirstPageManager : MonoBehaviour
             // The type is whatever follows the last dot, upper-cased. Types other than the five
             // listed keep the prefab's default icon.
             string type = path.Substring(path.LastIndexOf(".")+1).ToUpper();
-            string filename = path.Substring(path.LastIndexOf("\\")+1);
+            string filename = path.Substring(path.LastIndexOfAny(new[] { '\\', '/' })+1);
             //要创建一个物体,根据文件类型
             GameObject item;
             if (i % 2 == 0) {

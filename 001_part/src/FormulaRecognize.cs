@@ -88,7 +88,7 @@ public class FormulaRecognize : MonoBehaviour {
             form.AddField("time_stamp", Time());
             form.AddField("nonce_str", "YOUR_NONCE_STR");
             form.AddField("sign", GetSign());
-            WWW w = new WWW("http://openapiai.xueersi.com/v1/api/img/ocr/formula", form);
+            WWW w = new WWW(CommonData.OcrUrl("http://openapiai.xueersi.com/v1/api/img/ocr/formula"), form);
             yield return w;
             Debug.Log(w.text);
             JsonData data = JsonMapper.ToObject(w.text);

@@ -38,14 +38,13 @@ public class LoadManager : MonoBehaviour
                 if (fun.Method.Name == "LoadImageOK")
                 {
                     Debug.Log(fun.Method.Name);
-                    // File name is the part after the last backslash, so this expects
-                    // Windows-style paths.
-                    fun(null, www.texture,path.Substring(path.LastIndexOf('\\') + 1));
+                    // File name is the part after the last backslash or slash.
+                    fun(null, www.texture,path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1));
                 }
                 else if (fun.Method.Name == "LoadPDFOK")
                 {
                     Debug.Log(fun.Method.Name);
-                    fun(www.bytes, null, path.Substring(path.LastIndexOf('\\') + 1));
+                    fun(www.bytes, null, path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1));
                 }
             }
         }

@@ -19,7 +19,7 @@ public class SendEmail
     /// </summary>
     public static bool SendMail(string from, string pwd, string to, string title, string body)
     {
-        smtpClient = new SmtpClient("smtp.qq.com");
+        smtpClient = new SmtpClient(CommonData.SmtpHost, CommonData.SmtpPort);
         smtpClient.EnableSsl = true;            //启用SSL加密
         smtpClient.UseDefaultCredentials = false;   //是否使用系统默认身份验证
         var cre_You = new NetworkCredential(from, pwd);

@@ -11,7 +11,7 @@ namespace ConsoleAppNoWindowTest
             {
                 // Path resolves against the process working folder, not the executable's folder;
                 // launching elsewhere fails.
-                Process.Start(System.Environment.CurrentDirectory + "\\AIScanner2.0.exe", " -popupwindow");
+                Process.Start(System.IO.Path.Combine(System.Environment.CurrentDirectory, "AIScanner2.0.exe"), " -popupwindow");
             }
             catch (Exception)
             {
