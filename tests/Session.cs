@@ -32,6 +32,7 @@ public sealed class Session : IDisposable
         CommonData.RegistationCodes = new string[0];
         Scene.Load();
         if (toFirstPage) Assert.True(Until(() => Active("Panel/FirstPage"), 5));
+        Player.Frame();
     }
 
     public void Dispose() => Directory.SetCurrentDirectory(Path.GetTempPath());

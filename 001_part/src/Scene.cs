@@ -77,7 +77,7 @@ public static class Scene
         {
             Button(page, "leftbg/" + name);
         }
-        Node(page, "rightbg/login");
+        Node(page, "rightbg/login").SetActive(false);
         Field(page, "rightbg/loginTest/Image/InputField");
         Button(page, "rightbg/loginTest/Image/GetCode");
         Text(page, "rightbg/loginTest/Image/wrong", "激活码错误！");

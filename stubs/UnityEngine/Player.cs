@@ -168,11 +168,17 @@ namespace UnityEngine
             {
                 string argument = words.Length > 1 ? line.Trim().Substring(words[0].Length).Trim() : string.Empty;
                 var pointer = new PointerEventData { position = Input.mousePosition, pressEventCamera = Camera.main };
+                // Paths may hold spaces: a drag's path is all but its last four words, a typed
+                // text follows the longest path that names an object.
                 GameObject target = null;
+                string path = words[0] == "drag" ? string.Join(" ", words.Skip(1).Take(words.Length - 5)) : argument, typed = string.Empty;
+                for (int n = words.Length - 1; words[0] == "type" && n > 1 && Find(path) == null; n--)
+                    path = string.Join(" ", words.Skip(1).Take(n - 1));
+                if (words[0] == "type" && argument.Length > path.Length) typed = argument.Substring(path.Length + 1);
                 if (new[] { "click", "type", "endedit", "enter", "exit", "drag" }.Contains(words[0]))
                 {
-                    target = Find(words[1]);
-                    if (target == null || !target.activeInHierarchy) { Console.WriteLine("not shown: " + words[1]); return; }
+                    target = Find(path);
+                    if (target == null || !target.activeInHierarchy) { Console.WriteLine("not shown: " + path); return; }
                 }
                 switch (words[0])
                 {
@@ -181,11 +187,10 @@ namespace UnityEngine
                         var toggle = target.GetComponent<Toggle>();
                         if (button != null && button.interactable && button.enabled) button.onClick.Invoke();
                         else if (toggle != null && toggle.interactable) toggle.Click();
-                        else Console.WriteLine("not clickable: " + words[1]);
+                        else Console.WriteLine("not clickable: " + path);
                         break;
                     case "type":
                         var field = target.GetComponent<InputField>();
-                        string typed = words.Length > 2 ? argument.Substring(words[1].Length).TrimStart(' ') : string.Empty;
                         if (field.interactable) field.text += typed.Replace("\\n", "\n");
                         break;
                     case "endedit":
@@ -213,7 +218,8 @@ namespace UnityEngine
                         Handle<IPointerExitHandler>(target, h => h.OnPointerExit(pointer));
                         break;
                     case "drag":
-                        Vector2 from = new Vector2(float.Parse(words[2]), float.Parse(words[3])), to = new Vector2(float.Parse(words[4]), float.Parse(words[5]));
+                        int w = words.Length;
+                        Vector2 from = new Vector2(float.Parse(words[w - 4]), float.Parse(words[w - 3])), to = new Vector2(float.Parse(words[w - 2]), float.Parse(words[w - 1]));
                         pointer.position = from;
                         Handle<IBeginDragHandler>(target, h => h.OnBeginDrag(pointer));
                         for (int step = 1; step <= 4; step++)

@@ -157,8 +157,10 @@ static int answer_dialog(OPENFILENAME *ofn)
         length = (size_t)ofn->maxFile - 1;
         while (length > 0 && ((unsigned char)chosen_path[length] & 0xC0) == 0x80) length--; /* whole UTF-8 characters only */
     }
+    /* Mono marshals the managed buffer of NUL characters as a short C string, so the answer goes
+       into a buffer of its own, which the marshaller reads back and frees. */
+    ofn->file = calloc((size_t)ofn->maxFile, 1);
     memcpy(ofn->file, chosen_path, length);
-    ofn->file[length] = '\0';
     printf("open-file dialog: %s\n", chosen_path);
     fflush(stdout);
     free(chosen_path);
