@@ -158,7 +158,7 @@ public static class Scene
         GameObject item = Prefab("Item");
         GameObject toggle = Node(item, "Toggle");
         toggle.AddComponent<Toggle>();
-        Node(toggle, "Image").AddComponent<Image>();
+        Node(toggle, "Image").AddComponent<Image>().rectTransform.sizeDelta = new Vector2(168, 236);
         Text(toggle, "Label", string.Empty);
         toggle.AddComponent<ClickImageDown>().frameSprites = Sprites(2);
         return item;
