@@ -105,7 +105,14 @@ public class SecondPageManager : MonoBehaviour
             selectFileName.text = Regex.Replace(selectFileName.text, "一共 \\d+ 页", "一共 " + (content.childCount - itemToDelete.Count) + " 页");
             LeaveDelete();
         });
-        deletePanel.transform.Find("CancelBtn").GetComponent<Button>().onClick.AddListener(LeaveDelete);
+        deletePanel.transform.Find("CancelBtn").GetComponent<Button>().onClick.AddListener(() =>
+        {
+            foreach (string item in itemToDelete.ToList())
+            {
+                content.Find(item + "/Toggle").GetComponent<Toggle>().isOn = false;
+            }
+            LeaveDelete();
+        });
 
         tools.Find("RotateBtn").GetComponent<Button>().onClick.AddListener(Rotate);
         tools.Find("OpenBtn").GetComponent<Button>().onClick.AddListener(() => FirstPageManager._instance.OnClickFileIconButton());

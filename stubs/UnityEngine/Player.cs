@@ -171,11 +171,12 @@ namespace UnityEngine
                 // Paths may hold spaces: a drag's path is all but its last four words, a typed
                 // text follows the longest path that names an object.
                 GameObject target = null;
-                string path = words[0] == "drag" ? string.Join(" ", words.Skip(1).Take(words.Length - 5)) : argument, typed = string.Empty;
+                int numbers = words[0] == "drag" ? 4 : words[0] == "slide" ? 1 : 0;
+                string path = numbers > 0 ? string.Join(" ", words.Skip(1).Take(words.Length - 1 - numbers)) : argument, typed = string.Empty;
                 for (int n = words.Length - 1; words[0] == "type" && n > 1 && Find(path) == null; n--)
                     path = string.Join(" ", words.Skip(1).Take(n - 1));
                 if (words[0] == "type" && argument.Length > path.Length) typed = argument.Substring(path.Length + 1);
-                if (new[] { "click", "type", "endedit", "enter", "exit", "drag" }.Contains(words[0]))
+                if (new[] { "click", "type", "clear", "endedit", "enter", "exit", "drag", "slide" }.Contains(words[0]))
                 {
                     target = Find(path);
                     if (target == null || !target.activeInHierarchy) { Console.WriteLine("not shown: " + path); return; }
@@ -192,6 +193,12 @@ namespace UnityEngine
                     case "type":
                         var field = target.GetComponent<InputField>();
                         if (field.interactable) field.text += typed.Replace("\\n", "\n");
+                        break;
+                    case "clear":
+                        target.GetComponent<InputField>().text = string.Empty;
+                        break;
+                    case "slide":
+                        target.GetComponent<Slider>().value = float.Parse(words[words.Length - 1]);
                         break;
                     case "endedit":
                         target.GetComponent<InputField>().onEndEdit.Invoke(target.GetComponent<InputField>().text);
