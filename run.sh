@@ -28,7 +28,8 @@ bash stubs/mail/start.sh "$MAIL_STUB_PORT" >/dev/null
 
 case "${1:-}" in
     test)
-        dotnet test tests/Tests.csproj -nologo
+        dotnet test tests/Tests.csproj -nologo | tee /tmp/aiscanner-test.log
+        sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' /tmp/aiscanner-test.log
         ;;
     start)
         cd out
