@@ -9,11 +9,12 @@ public class StartTests
     [Fact]
     public void Launcher_starts_the_scanner_as_a_popup_window_that_takes_the_input()
     {
-        string output = Session.Run("ConsoleAppNoWindowTest.exe", "wait 2\nclick Panel/Top/minBtn\nshow\n");
+        string output = Session.Run("ConsoleAppNoWindowTest.exe", "wait 2\nclick Panel/Top/minBtn\nshow\nclick Panel/Top/closeBtn\nclick Panel/CloseToast/sure\nwait 5\n");
         Assert.Contains("window: popup (no border)", output);
         Assert.Contains("window: 1280x720 at 320,180", output);
         Assert.Contains("window: minimised", output);
         Assert.Contains("      leftbg", output);
+        Assert.EndsWith("window: 640x360 at 320,180", output.Substring(0, output.LastIndexOf("exit")).Trim());
     }
 
     [Fact]
