@@ -24,7 +24,8 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             GameObject source = original is Component c ? c.gameObject : original as GameObject;
-            GameObject copy = GameObject.CloneTree(source, new Dictionary<object, object>(), out var map);
+            var map = new Dictionary<object, object>();
+            GameObject copy = GameObject.CloneTree(source, map);
             copy.name = source.name + "(Clone)";
             copy.transform.SetParent(parent, false);
             if (parent == null || !parent.gameObject.asset) copy.Enter();
@@ -100,7 +101,7 @@ namespace UnityEngine
             foreach (var b in Behaviours(this)) b.Wake();
         }
 
-        internal static GameObject CloneTree(GameObject source, Dictionary<object, object> map, out Dictionary<object, object> result)
+        internal static GameObject CloneTree(GameObject source, Dictionary<object, object> map)
         {
             var copy = Copy(source, map);
             foreach (var component in map.Values.OfType<Component>())
@@ -111,7 +112,6 @@ namespace UnityEngine
                         if (value != null && map.TryGetValue(value, out var mapped)) field.SetValue(component, mapped);
                         else if (value is Events.UnityEventBase) field.SetValue(component, Activator.CreateInstance(value.GetType()));
                     }
-            result = map;
             return copy;
         }
 
