@@ -66,6 +66,20 @@ public class OpenImageTests
     }
 
     [Fact]
+    public void A_page_recognised_before_its_turn_is_passed_over_and_the_next_one_is_still_recognised()
+    {
+        using (var s = new Session())
+        {
+            string[] pages = { s.Page("one.png", new[] { "Page one" }, false), s.Page("two.png", new[] { "Page two" }, false), s.Page("three.png", new[] { "Page three" }, false) };
+            Session.Do("drop 700 200 " + string.Join(" ", pages));
+            Assert.True(Session.Until(() => FirstPageManager._instance.content.childCount == 3, 5));
+            Session.Do("click " + Session.Item(1));
+            Assert.True(Session.Until(() => Session.Recognised(1) && Session.Recognised(2), 30));
+            Assert.Contains("Page three", ImageManager._instance.OCRIdentifyDic[2].text);
+        }
+    }
+
+    [Fact]
     public void Selecting_pages_saves_the_edit_and_shows_it_again_from_the_cache()
     {
         using (var s = new Session())

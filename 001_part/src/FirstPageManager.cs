@@ -602,6 +602,7 @@ public class FirstPageManager : MonoBehaviour
                 // Items that already have a recognition result are dequeued and skipped.
                 if (ImageManager._instance.OCRIdentifyDic.ContainsKey(index))
                 {
+                    CanIdentifyNext = true;
                     return;
                 }
 
