@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -28,6 +29,18 @@ public class PdfAndMailTests
             Assert.EndsWith("一共 2 页", Session.Label("Panel/SecondPage/Tools/FileName"));
             Assert.Contains("First page", ImageManager._instance.OCRIdentifyDic[0].text);
             Assert.Contains("Second page", ImageManager._instance.OCRIdentifyDic[1].text);
+        }
+    }
+
+    [Fact]
+    public void Two_pdfs_dropped_together_list_their_pages_in_order()
+    {
+        using (var s = new Session())
+        {
+            Session.Do("drop 700 200 " + s.Pdf("a.pdf", "Alpha one", "Alpha two") + " " + s.Pdf("b.pdf", "Bravo one", "Bravo two"));
+            Assert.True(Session.Until(() => FirstPageManager._instance.content.childCount == 4, 20));
+            Player.RunFor(1);
+            Assert.Equal(new[] { "a.pdf_0", "a.pdf_1", "b.pdf_0", "b.pdf_1" }, Enumerable.Range(0, FirstPageManager._instance.content.childCount).Select(i => Session.Label(Session.Item(i) + "/Label")));
         }
     }
 

@@ -557,9 +557,10 @@ public class FirstPageManager : MonoBehaviour
     {
         #region Load_PDF_Image
 
-        // Loading the queued files comes before recognition. Recognition only starts once
-        // selectFilePath is empty.
-        if (www == null && selectFilePath.Count > 0)
+        // A queued file starts loading once the previous one has been added (www cleared, or its
+        // load failed, and no PDF still adding pages); the pages already listed are recognised
+        // in between.
+        if ((www == null || www.error != null) && document == null && selectFilePath.Count > 0)
         {
             if (ImageManager._instance.slider.activeInHierarchy == false)
             {
@@ -572,11 +573,11 @@ public class FirstPageManager : MonoBehaviour
             //刷新图片文件状态
             if (filename.Substring(filename.Length - 4) == ".jpg" || filename.Substring(filename.LastIndexOf(".")) == ".jpeg" || filename.Substring(filename.Length - 4) == ".png" || filename.Substring(filename.Length - 4) == ".bmp")
             {
-                StartCoroutine(LoadManager._instance.LoadFile(www, filename, LoadImageOK));
+                StartCoroutine(LoadManager._instance.LoadFile(www = new WWW(filename), filename, LoadImageOK));
             }
             else if (filename.Substring(filename.Length - 4) == ".pdf")
             {
-                StartCoroutine(LoadManager._instance.LoadFile(www, filename, LoadPDFOK));
+                StartCoroutine(LoadManager._instance.LoadFile(www = new WWW(filename), filename, LoadPDFOK));
             }
         }
 
@@ -710,6 +711,7 @@ public class FirstPageManager : MonoBehaviour
 
     public void LoadPDFOK(byte[] bytes, Texture2D texture, string filename)
     {
+        www = null;
         PDFFileName = filename;
 
         document = new PDFDocument(bytes, string.Empty);
@@ -724,11 +726,9 @@ public class FirstPageManager : MonoBehaviour
         pdfHeight = png.Height;
         Debug.Log(png.Width + "," + png.Height);
 
-        // Pages are added by the coroutine over later frames, while www is cleared at once. The
-        // next queued file can therefore start loading while this PDF is still being added.
+        // Pages are added by the coroutine over later frames. The next queued file waits until
+        // document is cleared after the last page.
         StartCoroutine(PDFToImage());
-
-        www = null;
     }
 
     public IEnumerator PDFToImage()

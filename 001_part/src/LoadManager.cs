@@ -18,12 +18,12 @@ public class LoadManager : MonoBehaviour
         _instance = this;
     }
     /// <summary>
-    /// The www argument is overwritten, so the caller's value is never used. The callback's method
+    /// Waits for the caller's request (a new one for path if it passes none). The callback's method
     /// name picks texture or raw bytes; any other name is silently skipped.
     /// </summary>
     public IEnumerator LoadFile(WWW www, string path, FileHandler fun)
     {
-        www = new WWW(path);
+        www = www ?? new WWW(path);
         yield return www;
         try
         {
