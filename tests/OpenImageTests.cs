@@ -66,6 +66,20 @@ public class OpenImageTests
     }
 
     [Fact]
+    public void Upper_case_extensions_open_from_a_drop_and_the_dialog_and_a_dropped_path_without_a_dot_is_passed_over()
+    {
+        using (var s = new Session())
+        {
+            Session.Do("drop 700 200 " + s.Page("nodot", new[] { "No dot" }, false) + " " + s.Page("DROPPED.PNG", new[] { "Dropped page" }, false));
+            Assert.True(Session.Until(() => Session.Recognised(0)));
+            Assert.Equal("DROPPED.PNG", Session.Label(Session.Item(0) + "/Label"));
+            Session.Open(s.Page("CHOSEN.JPG", new[] { "Chosen page" }, false), "Panel/SecondPage/Tools/OpenBtn");
+            Assert.Equal("CHOSEN.JPG", Session.Label(Session.Item(1) + "/Label"));
+            Assert.Equal(2, FirstPageManager._instance.content.childCount);
+        }
+    }
+
+    [Fact]
     public void A_page_recognised_before_its_turn_is_passed_over_and_the_next_one_is_still_recognised()
     {
         using (var s = new Session())

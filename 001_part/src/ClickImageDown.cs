@@ -71,7 +71,7 @@ public class ClickImageDown : MonoBehaviour
         pathText = transform.Find("Label").GetComponent<Text>();
         // Reads the three characters after the last dot. This throws if fewer than three
         // characters follow the dot, and a name without a dot reads from its start.
-        isPdf = pathText.text.Substring(pathText.text.LastIndexOf(".") + 1, 3) == "pdf"?true:false;
+        isPdf = pathText.text.Substring(pathText.text.LastIndexOf(".") + 1, 3).ToLower() == "pdf"?true:false;
         if(isPdf==false)
         {
             Debug.Log(image.sprite.bounds.size.x);

@@ -499,7 +499,7 @@ public class FirstPageManager : MonoBehaviour
             // folder first and then the bare file names, all separated by \0.
             string[] files = Openofn.file.Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries 去除空格和\0,直接拆分
             //files含有路径和文件名 只能遍历读路径，然后跟文件名做一个组合
-            string type = files[0].Substring(files[0].Length - 4);//末尾四个字符
+            string type = files[0].Substring(Math.Max(0, files[0].Length - 4)).ToLower();//末尾四个字符
             if (type == ".jpg" || type == "jpeg" || type == ".bmp" || type == ".png" || type == ".pdf")
             {
                 selectFilePath.Enqueue(files[0]);
@@ -569,13 +569,14 @@ public class FirstPageManager : MonoBehaviour
             }
             string path = selectFilePath.Dequeue();
             string filename = "file:///" + path;
+            string type = filename.ToLower();
 
             //刷新图片文件状态
-            if (filename.Substring(filename.Length - 4) == ".jpg" || filename.Substring(filename.LastIndexOf(".")) == ".jpeg" || filename.Substring(filename.Length - 4) == ".png" || filename.Substring(filename.Length - 4) == ".bmp")
+            if (type.Substring(type.Length - 4) == ".jpg" || type.Substring(type.Length - 5) == ".jpeg" || type.Substring(type.Length - 4) == ".png" || type.Substring(type.Length - 4) == ".bmp")
             {
                 StartCoroutine(LoadManager._instance.LoadFile(www = new WWW(filename), filename, LoadImageOK));
             }
-            else if (filename.Substring(filename.Length - 4) == ".pdf")
+            else if (type.Substring(type.Length - 4) == ".pdf")
             {
                 StartCoroutine(LoadManager._instance.LoadFile(www = new WWW(filename), filename, LoadPDFOK));
             }
