@@ -1,4 +1,9 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,6 +26,34 @@ public class CaptureTests
     {
         Session.Do($"mouse {x1} {y1}", "down " + button, $"mouse {x2} {y2}", "up " + button);
         Player.RunFor(0.2f);
+    }
+
+    /// <summary>A recognition service on this machine that answers every request with the same reply.</summary>
+    static HttpListener Service(string reply, out string address)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add(address + "/");
+        listener.Start();
+        Task.Run(() =>
+        {
+            try
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    context.Request.InputStream.CopyTo(Stream.Null);
+                    byte[] body = Encoding.UTF8.GetBytes(reply);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) { }
+        });
+        return listener;
     }
 
     [Fact]
@@ -78,6 +111,27 @@ public class CaptureTests
             Box(700, 300, 190, 380);
             Assert.True(Session.Active("Panel/SecondPage/WrongPanel"));
             Assert.False(SecondPageManager._instance.toDraw);
+        }
+    }
+
+    [Fact]
+    public void Replies_without_a_picture_list_cache_the_page_and_a_region_box_still_sets_the_next_row()
+    {
+        const string reply = "{\"code\":0,\"message\":\"success\",\"data\":{\"recognition\":{\"ocrId\":\"x\",\"ocrLinesList\":[{\"type\":\"p\",\"data\":[" +
+            "{\"x\":100,\"y\":50,\"height\":40,\"value\":\"No\"},{\"x\":160,\"y\":50,\"height\":40,\"value\":\"pictures\"}]}]},\"content\":[\"No pictures\"],\"loc\":null}}";
+        using (Service(reply, out string address))
+        using (var s = new Session())
+        {
+            Session.Through(address, () =>
+            {
+                Prepare(s, 1280, 720, "Any words");
+                Assert.Contains("No pictures", ImageManager._instance.OCRIdentifyDic[0].text);
+                Session.Do("click " + Tools + "redraw");
+                Box(190, 530, 700, 450);
+                Assert.True(Session.Until(() => Session.Editor.Contains("No pictures"), 20));
+                Player.RunFor(0.2f);
+                Assert.Equal(Session.Editor.Split('\n').Length - 1, Session.Get<ClickImageDown>(Session.Item(0)).lastIndex);
+            });
         }
     }
 

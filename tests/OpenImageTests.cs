@@ -145,22 +145,16 @@ public class OpenImageTests
     [Fact]
     public void Service_down_sets_no_network_and_shows_the_tip()
     {
-        string address = Environment.GetEnvironmentVariable("AISCANNER_OCR_BASE");
-        try
+        using (var s = new Session())
         {
-            using (var s = new Session())
+            Session.Through("http://127.0.0.1:9", () =>
             {
-                Environment.SetEnvironmentVariable("AISCANNER_OCR_BASE", "http://127.0.0.1:9");
                 Assert.False(Session.Active("Panel/NotNetWork"));
                 Session.Do("choose " + s.Page("down.png", Lines), "click Panel/FirstPage/rightbg/open/Top/Image/bag");
                 Assert.True(Session.Until(() => UpdateManager.NotNetWork, 20));
                 Player.RunFor(0.1f);
                 Assert.True(Session.Active("Panel/NotNetWork"));
-            }
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("AISCANNER_OCR_BASE", address);
+            });
         }
     }
 }

@@ -58,6 +58,21 @@ public sealed class Session : IDisposable
 
     public static bool Recognised(int id) => ImageManager._instance.OCRIdentifyDic.ContainsKey(id) && FirstPageManager._instance.CanIdentifyNext;
 
+    /// <summary>Runs the steps with the recognition requests sent to another address.</summary>
+    public static void Through(string address, Action steps)
+    {
+        string kept = Environment.GetEnvironmentVariable("AISCANNER_OCR_BASE");
+        try
+        {
+            Environment.SetEnvironmentVariable("AISCANNER_OCR_BASE", address);
+            steps();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("AISCANNER_OCR_BASE", kept);
+        }
+    }
+
     /// <summary>Chooses the file in the open-file dialog from the open page and waits for its text.</summary>
     public static void Open(string path, string from = "Panel/FirstPage/rightbg/open/Top/Image/bag")
     {

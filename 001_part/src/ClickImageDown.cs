@@ -569,7 +569,7 @@ public class ClickImageDown : MonoBehaviour
             result.text = ImageManager._instance.TextField.text;
             result.PicRealIndex = new int[ImageManager._instance.PicRealIndex.Length];
             result.PicRealPos_X = new int[ImageManager._instance.PicRealPos_X.Length];
-            result.textures = new Texture2D[pictures.Count];
+            result.textures = new Texture2D[result.PicRealIndex.Length];
             result.imageDetail = string.Empty;
             for (int i = 0; i < result.PicRealIndex.Length; i++)
             {
@@ -834,7 +834,7 @@ public class ClickImageDown : MonoBehaviour
             }
             ImageManager._instance.TextField.transform.parent.GetComponent<RectTransform>().sizeDelta = new Vector2(ImageManager._instance.TextField.transform.parent.GetComponent<RectTransform>().sizeDelta.x,
                                                                                                                     ImageManager._instance.ImageDetail.Count * 30 + 90+300);       
-            if(pictures.Count>0)
+            if(pictures != null && pictures.Count>0)
             {                
                 // The picture height is counted in 30-unit rows plus one. Example: 95 units gives
                 // 3+1 = 4 rows.
