@@ -85,6 +85,13 @@ public class CaptureTests
             Assert.True(Session.Until(() => Session.Active("Panel/CapturePanel/WrongPanel"), 20));
             Session.Do("click Panel/CapturePanel/WrongPanel/bg/sure", "click " + Tools + "CaptureBtn", "down 1");
             Assert.False(SecondPageManager._instance.ToCapture || Session.Active("Panel/CapturePanel"));
+
+            Session.Through("http://127.0.0.1:9", () =>
+            {
+                Session.Do("click " + Tools + "CaptureBtn");
+                Box(40, 530, 420, 450);
+                Assert.True(Session.Until(() => Session.Active("Panel/CapturePanel/WrongPanel"), 20));
+            });
         }
     }
 

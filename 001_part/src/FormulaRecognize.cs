@@ -91,9 +91,10 @@ public class FormulaRecognize : MonoBehaviour {
             WWW w = new WWW(CommonData.OcrUrl("http://openapiai.xueersi.com/v1/api/img/ocr/formula"), form);
             yield return w;
             Debug.Log(w.text);
-            JsonData data = JsonMapper.ToObject(w.text);
-            // The cast assumes "code" is an integer. Any nonzero code shows the error panel.
-            if ((int)data["code"] == 0)
+            // A failed request (no reply, or an HTTP error) shows the error panel, as does any
+            // nonzero code. The cast assumes "code" is an integer.
+            JsonData data = w.error == null ? JsonMapper.ToObject(w.text) : null;
+            if (data != null && (int)data["code"] == 0)
             {
                 JsonData text = data["data"]["recognition"];
                 if (text == null)
