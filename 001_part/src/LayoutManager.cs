@@ -68,6 +68,8 @@ public class LayoutManager : MonoBehaviour
 
     private int _posX;
     private int _posY;
+    // 本程序的窗口
+    private IntPtr window;
     public Rect screenPosition;
     private GameObject UIRoot; 
     // 顶部按钮
@@ -105,6 +107,7 @@ public class LayoutManager : MonoBehaviour
         // Restores the window to normal state before it is resized, so a maximised or minimised
         // window does not keep that state.
         LayoutManager.ShowWindow(LayoutManager.GetForegroundWindow(), LayoutManager.SW_SHOWNORMAL);
+        window = LayoutManager.GetActiveWindow();
         StartCoroutine(Setposition(this._posX,this._posY,LayoutManager.StartPageWidth,LayoutManager.StartPageHeight));
     }
 
@@ -255,10 +258,10 @@ public class LayoutManager : MonoBehaviour
         // effect first and this size and position are applied on top of it.
         yield return null;
         // Replacing the whole style with WS_POPUP alone drops the title bar and border, so the
-        // window is borderless. The handle is whichever window is in front when this runs, so the
-        // app's own window must be foreground.
-        LayoutManager.SetWindowLong(LayoutManager.GetForegroundWindow(), LayoutManager.GWL_STYLE, LayoutManager.WS_POPUP);
-        LayoutManager.SetWindowPos(LayoutManager.GetForegroundWindow(), 0, PosX, PosY, Width, Height, LayoutManager.SWP_SHOWWINDOW);
+        // window is borderless. The handle is the app's own window, taken at start, so another
+        // application in front is left alone.
+        LayoutManager.SetWindowLong(window, LayoutManager.GWL_STYLE, LayoutManager.WS_POPUP);
+        LayoutManager.SetWindowPos(window, 0, PosX, PosY, Width, Height, LayoutManager.SWP_SHOWWINDOW);
     }
     float timer = 0.0f;
     public void Update()
@@ -320,6 +323,11 @@ public class LayoutManager : MonoBehaviour
     /// <returns>活动窗体</returns> 
     [DllImport("user32.dll")]
     private static extern IntPtr GetForegroundWindow();
+    /// <summary> 
+    /// 获取本线程的活动窗体，即本程序的窗口
+    /// </summary> 
+    [DllImport("user32.dll")]
+    private static extern IntPtr GetActiveWindow();
     /// <summary> 
     /// 获取设备分辨率
     /// </summary> 

@@ -70,6 +70,11 @@ EXPORT void *GetForegroundWindow(void)
     return THE_WINDOW;
 }
 
+EXPORT void *GetActiveWindow(void)
+{
+    return THE_WINDOW;
+}
+
 EXPORT int ShowWindow(void *hwnd, int cmd)
 {
     int was_visible = window_show != 0;
