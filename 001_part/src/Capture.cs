@@ -157,6 +157,7 @@ public class Capture : MonoBehaviour
         if (end.x > start.x && start.y > end.y)
         {
             //根据截图获取纹理
+            Destroy(cutImage);
             cutImage = new Texture2D((int)(end.x - start.x), (int)(start.y - end.y), TextureFormat.RGB24, true);
             // The y value works out to end.y, the box's bottom edge, because ReadPixels counts
             // from the bottom-left.
@@ -196,6 +197,7 @@ public class Capture : MonoBehaviour
             //根据截图获取纹理
             if (end.x > start.x && start.y > end.y)
             {
+                Destroy(cutImage);
                 cutImage = new Texture2D((int)(end.x - start.x), (int)(start.y - end.y), TextureFormat.RGB24, true);
                 rect = new Rect((int)start.x, Screen.height - ((int)(Screen.height - end.y)), (int)(end.x - start.x), (int)(start.y - end.y));
                 //等待渲染线程结束

@@ -726,6 +726,8 @@ public class FirstPageManager : MonoBehaviour
         pdfWidth = png.Width;
         pdfHeight = png.Height;
         Debug.Log(png.Width + "," + png.Height);
+        png.Dispose();
+        stream.Dispose();
 
         // Pages are added by the coroutine over later frames. The next queued file waits until
         // document is cleared after the last page.
