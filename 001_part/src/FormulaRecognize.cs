@@ -23,6 +23,7 @@ public class FormulaRecognize : MonoBehaviour {
     public Button CloseWrongPanelBtn;
 
     private string base64 = string.Empty;
+    private string time_stamp;
 
 	// Use this for initialization
 	void Start () {
@@ -85,7 +86,7 @@ public class FormulaRecognize : MonoBehaviour {
             form.AddField("app_key", "YOUR_APP_KEY");
             form.AddField("img", base64);
             form.AddField("img_type", "base64");
-            form.AddField("time_stamp", Time());
+            form.AddField("time_stamp", time_stamp = Time());
             form.AddField("nonce_str", "YOUR_NONCE_STR");
             form.AddField("sign", GetSign());
             WWW w = new WWW(CommonData.OcrUrl("http://openapiai.xueersi.com/v1/api/img/ocr/formula"), form);
@@ -155,9 +156,8 @@ public class FormulaRecognize : MonoBehaviour {
         string result = string.Empty;
         Dictionary<string, string> nameValue = new Dictionary<string, string>();
         nameValue.Add("app_key", CommonData.app_key.Replace("44","4"));
-        // The signed time_stamp comes from its own Time() call, so it must be the same second as
-        // the posted field.
-        nameValue.Add("time_stamp", Time());
+        // The signed time_stamp is the one posted with the form.
+        nameValue.Add("time_stamp", time_stamp);
         nameValue.Add("nonce_str", "YOUR_NONCE_STR");
         List<string> key = new List<string>();
         key.Add("app_key");
