@@ -350,13 +350,17 @@ public class FirstPageManager : MonoBehaviour
                     string to_e = CommonData.to_email;
                     string sub = "录题反馈";
                     string body = feedBackInput.text + "\n来自" + feedBackInputEmail.text;
-                    // If the mail fails to send, no toast is shown and both fields keep their
-                    // text.
+                    // If the mail can't be sent, the toast says so and both fields keep their text.
                     if (SendEmail.SendMail(from_e, password, to_e, sub, body))
                     {
                         feedBackInput.text = string.Empty;
                         feedBackInputEmail.text = string.Empty;
                         successToast.transform.Find("Text").GetComponent<Text>().text = "您的反馈已经发送成功！";
+                        StartCoroutine(ShowCodeToast(successToast));
+                    }
+                    else
+                    {
+                        successToast.transform.Find("Text").GetComponent<Text>().text = "反馈发送失败！";
                         StartCoroutine(ShowCodeToast(successToast));
                     }
                 }
