@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class SendEmail
 {
-    private static MailMessage mailMessage_mai;
+    private static MailMessage mailMessage;
 
     public SendEmail() { }
 
@@ -22,23 +22,21 @@ public class SendEmail
         smtpClient = new SmtpClient(CommonData.SmtpHost, CommonData.SmtpPort);
         smtpClient.EnableSsl = true;            //启用SSL加密
         smtpClient.UseDefaultCredentials = false;   //是否使用系统默认身份验证
-        var cre_You = new NetworkCredential(from, pwd);
-        var credentialCache = new NetworkCredential(from, pwd);
-        smtpClient.Credentials = credentialCache;
+        smtpClient.Credentials = new NetworkCredential(from, pwd);
         smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
 
-        mailMessage_mai = new System.Net.Mail.MailMessage(from, to);
-        mailMessage_mai.Subject = title; //邮件标题
-        mailMessage_mai.Body = body; //邮件主体
+        mailMessage = new System.Net.Mail.MailMessage(from, to);
+        mailMessage.Subject = title; //邮件标题
+        mailMessage.Body = body; //邮件主体
         // The body is sent as UTF-8 HTML, so callers pass markup rather than plain text.
-        mailMessage_mai.IsBodyHtml = true;
-        mailMessage_mai.BodyEncoding = System.Text.Encoding.UTF8;
+        mailMessage.IsBodyHtml = true;
+        mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
 
         try
         {
             // The second argument is the user token that SmtpClient hands back when the send
             // completes.
-            smtpClient.SendAsync(mailMessage_mai, "000000000");
+            smtpClient.SendAsync(mailMessage, "000000000");
             return true;
         }
 
