@@ -98,7 +98,7 @@ public class FirstPageManager : MonoBehaviour
     //PDF
     private string PDFFileName;
     private PDFDocument document;
-    private float pdfPage;
+    private float pdfPageCount;
     private int pdfIndex = 0;
     private int pdfWidth;
     private int pdfHeight;
@@ -588,7 +588,7 @@ public class FirstPageManager : MonoBehaviour
 
         #endregion
 
-        #region Identify1
+        #region Identify
 
         else if (ToIdentifyItem.Count > 0)
         {
@@ -646,9 +646,8 @@ public class FirstPageManager : MonoBehaviour
         }
     }
 
-    private void LoadImageOK(byte[] strMsg, Texture2D texture, string filename)
+    private void LoadImageOK(byte[] bytes, Texture2D texture, string filename)
     {
-        Texture2D t = texture;
         // The list grows by one cell before the child is added, so the layout does not jump.
         // Example: content at y -300 with a cell height of 250 becomes 550 tall.
         float _startHeight = content.rect.y;//调整面板高度，防止新加item时出现“尖刺”
@@ -657,7 +656,7 @@ public class FirstPageManager : MonoBehaviour
         GameObject item = GameObject.Instantiate(imageItemPrefab, content);
         item.gameObject.name = "Item_" + count++;
         item.transform.Find("Toggle").GetComponent<Toggle>().group = content.GetComponent<ToggleGroup>();
-        Sprite toggleSprite = Sprite.Create(t, new Rect(0, 0, t.width, t.height), Vector2.zero);
+        Sprite toggleSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
         item.transform.Find("Toggle/Image").GetComponent<Image>().sprite = toggleSprite;
         item.transform.Find("Toggle/Label").GetComponent<Text>().text = filename;
 
@@ -665,7 +664,7 @@ public class FirstPageManager : MonoBehaviour
         // bl is height divided by width. For a 1000x2000 portrait, bl is 2 and the thumbnail is
         // 118x236. For a 1000x500 landscape, bl is 0.5 and it is 168x84. Portrait widths are
         // capped at 200.
-        float bl = (float)t.height / (float)t.width;
+        float bl = (float)texture.height / texture.width;
         Debug.Log(bl);
         
         //调整item的宽高
@@ -720,13 +719,13 @@ public class FirstPageManager : MonoBehaviour
         PDFFileName = filename;
 
         document = new PDFDocument(bytes, string.Empty);
-        pdfPage = document.GetPageCount();
+        pdfPageCount = document.GetPageCount();
 
         System.IO.Stream stream = new MemoryStream(bytes);
         // Page 0 is rendered at 254 DPI only to measure its pixel size. Every page of this
         // document is then rendered at that same width and height.
-        O2S.Components.PDFRender4NET.PDFFile pDFFile = O2S.Components.PDFRender4NET.PDFFile.Open(stream);
-        System.Drawing.Bitmap png = pDFFile.GetPageImage(0, 254);
+        O2S.Components.PDFRender4NET.PDFFile pdfFile = O2S.Components.PDFRender4NET.PDFFile.Open(stream);
+        System.Drawing.Bitmap png = pdfFile.GetPageImage(0, 254);
         pdfWidth = png.Width;
         pdfHeight = png.Height;
         Debug.Log(png.Width + "," + png.Height);
@@ -744,7 +743,7 @@ public class FirstPageManager : MonoBehaviour
         {
             // Each page becomes one thumbnail and one queued recognition item. Pages are added
             // every 0.5 seconds.
-            while (pdfIndex < pdfPage)
+            while (pdfIndex < pdfPageCount)
             {
                 PDFPage page = document.GetPage(pdfIndex);
                 PDFRenderer renderer = new PDFRenderer();

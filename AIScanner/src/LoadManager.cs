@@ -9,7 +9,7 @@ public class LoadManager : MonoBehaviour
 {
     public static LoadManager _instance;
 
-    public delegate void FileHandler(byte[] strMsg, Texture2D texture, string filename);
+    public delegate void FileHandler(byte[] bytes, Texture2D texture, string filename);
 
 
 
