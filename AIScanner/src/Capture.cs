@@ -70,9 +70,9 @@ public class Capture : MonoBehaviour
 
             if (LayoutManager.isMax)
             {
-                // Bounds scale from a 2560-wide layout. If GetSystemMetrics(0) gives 1920, power
+                // Bounds scale from a 2560-wide layout. If the screen is 1920 wide, power
                 // is 0.75 and x runs 262..1065.
-                float power = LayoutManager.GetSystemMetrics(0) / 2560f;
+                float power = LayoutManager.GetSystemMetrics(LayoutManager.SM_CXSCREEN) / 2560f;
                 x_pos1 = (int)(350 * power);
                 x_pos2 = (int)(1420 * power);
                 y_pos1 = (int)(87 * power);
@@ -217,7 +217,7 @@ public class Capture : MonoBehaviour
                 {
                     // The inverse scale maps screen pixels back to layout units. At 1920 wide,
                     // power is about 1.333, so a 100-pixel box becomes about 133.
-                    float power = 2560f / LayoutManager.GetSystemMetrics(0);
+                    float power = 2560f / LayoutManager.GetSystemMetrics(LayoutManager.SM_CXSCREEN);
                     CommonData.WriteIntoTxt("最大化比例：" + power);
                     obj.GetComponent<RectTransform>().SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, rect.x * power, rect.width * power);
                     obj.GetComponent<RectTransform>().SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, rect.y * power, rect.height * power);
