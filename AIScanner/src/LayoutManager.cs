@@ -186,7 +186,7 @@ public class LayoutManager : MonoBehaviour
 			Resolution res = Screen.currentResolution;//通过这种方式获取到设备的分辨率，在任意设备运行
            
             float device = (float)res.width / res.height;
-            float standard = (float)16 / 9;
+            float standard = 16f / 9;
             // The window is fitted to 16:9 inside the screen. Example: 2560x1080 gives a ratio of
             // 2.37, so the size is 1920x1080 and x is (2560-1920)/2 = 320.
             if(device>standard)
@@ -237,10 +237,10 @@ public class LayoutManager : MonoBehaviour
 		// Index 0 is the icon shown while maximised and index 1 the normal one. Both arrays need
 		// at least two sprites.
 		maxBtn.GetComponent<Image>().sprite=isMax ? maxBtnSprite[0]:maxBtnSprite[1];
-        SpriteState sprite = new SpriteState();
-        sprite.highlightedSprite = isMax ? hoverSprite[0]: hoverSprite[1];
-        sprite.pressedSprite = isMax ? hoverSprite[0] : hoverSprite[1];
-		maxBtn.spriteState=sprite;
+        SpriteState spriteState = new SpriteState();
+        spriteState.highlightedSprite = isMax ? hoverSprite[0]: hoverSprite[1];
+        spriteState.pressedSprite = isMax ? hoverSprite[0] : hoverSprite[1];
+		maxBtn.spriteState=spriteState;
     }
 
     private bool first = true;
