@@ -215,8 +215,7 @@ public class ClickImageDown : MonoBehaviour
 
     string ToBase64(byte[] bytes)
     {
-        string str = Convert.ToBase64String(bytes);
-        return str;
+        return Convert.ToBase64String(bytes);
     }
 
     public String Time()
@@ -349,8 +348,8 @@ public class ClickImageDown : MonoBehaviour
     }
     float GetLineHeight()
     {
-        CommonData.WriteIntoTxt("文字每一行行高:" + GetPicPos("nihao"));
-        return GetPicPos("nihao");
+        CommonData.WriteIntoTxt("文字每一行行高:" + GetTextHeight("nihao"));
+        return GetTextHeight("nihao");
     }
 
     //相同的单张图片处理
@@ -893,7 +892,7 @@ public class ClickImageDown : MonoBehaviour
             ImageManager._instance.PicRealPos_X[i] = last_PicRealPos_X[i];            
         }
     }
-    float GetPicPos(string str)
+    float GetTextHeight(string str)
     {
         Text text = ImageManager._instance.TextField.transform.Find("Text").GetComponent<Text>();
         TextGenerator textGenerator = text.cachedTextGeneratorForLayout;
