@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 /// <summary>
 /// Field names must match the reply's JSON keys exactly, since LitJson maps members by name.
 /// </summary>
-public class ConfigObj
+public class OcrJsonObj
 {
     public string code;
     public string message;
